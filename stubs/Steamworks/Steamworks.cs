@@ -21,9 +21,15 @@ namespace Steamworks
 		public override int GetHashCode() => m_HAuthTicket.GetHashCode();
 	}
 
+	public enum EResult
+	{
+		k_EResultOK = 1,
+	}
+
 	public struct GetAuthSessionTicketResponse_t
 	{
 		public HAuthTicket m_hAuthTicket;
+		public EResult m_eResult;
 	}
 
 	public struct GameLobbyJoinRequested_t
@@ -134,7 +140,7 @@ namespace Steamworks
 					pTicket[i] = (byte)m_Random.Next(256);
 				}
 				var ticket = new HAuthTicket(++m_LastTicket);
-				SteamAPI.m_Pending.Enqueue(new GetAuthSessionTicketResponse_t { m_hAuthTicket = ticket });
+				SteamAPI.m_Pending.Enqueue(new GetAuthSessionTicketResponse_t { m_hAuthTicket = ticket, m_eResult = EResult.k_EResultOK });
 				return ticket;
 			}
 		}

@@ -159,10 +159,16 @@ namespace MelbeVik.API.Steam
 
 			TimeSpan callbackInterval = TimeSpan.FromMilliseconds(80);
 			// Pumps Steam every 80 ms on a thread-pool thread, so the handlers run there and not
-			// on the UI thread.
+			// on the UI thread; under the lock, so pumps never overlap nor run after Free.
 			m_CallbackTimer = new Timer(e =>
 			{
-				SteamAPI.RunCallbacks();
+				lock (m_TheadSync)
+				{
+					if (!m_Shutdown)
+					{
+						SteamAPI.RunCallbacks();
+					}
+				}
 			}, null, callbackInterval, callbackInterval);
 			LogHelper.Write(eLogLevel.INFO, "Steam initialized");
 		}
@@ -243,6 +249,11 @@ namespace MelbeVik.API.Steam
 
 		private void OnGetAuthSessionTicketResponse(GetAuthSessionTicketResponse_t param)
 		{
+			if (param.m_eResult != EResult.k_EResultOK)
+			{
+				OnErrorOccurred("Steam authentication failed: " + param.m_eResult);
+				return;
+			}
 			LogHelper.Write(eLogLevel.INFO, "Steam authenticated");
 			// Replaces the stored handle with the one from the response and marks the session
 			// usable.
