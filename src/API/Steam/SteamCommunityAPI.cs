@@ -140,7 +140,7 @@ namespace MelbeVik.API.Steam
 							RetryInitSteam();
 						}
 					}
-				}, null, TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(-1));
+				}, null, TimeSpan.FromMilliseconds(1000), Timeout.InfiniteTimeSpan);
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace MelbeVik.API.Steam
 							TryBeginSession();
 						}
 					}
-				}, null, TimeSpan.FromMilliseconds(1000), TimeSpan.FromMilliseconds(-1));
+				}, null, TimeSpan.FromMilliseconds(1000), Timeout.InfiniteTimeSpan);
 			}
 		}
 
